@@ -1,0 +1,5 @@
+CREATE TABLE People (
+  PersonID uniqueidentifier NOT NULL PRIMARY KEY,
+  FirstName nvarchar NOT NULL,
+  LastName nvarchar NOT NULL
+);
