@@ -43,7 +43,7 @@ namespace WcfPhoneAppService
     }
 
     /// <summary>A configuration for the database.</summary>
-    public class PersonContextConfig : System.Data.Entity.Database.DropCreateDatabaseIfModelChanges<PersonContext>
+    public class PersonContextConfig : DropCreateDatabaseIfModelChanges<PersonContext>
     {
         /// <summary>Create default records.</summary>
         /// <param name="context">Which context to operate on.</param>

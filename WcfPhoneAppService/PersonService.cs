@@ -21,7 +21,7 @@ namespace WcfPhoneAppService
                 // itself would fail once the using block ends.
                 return (from one in context.Persons
                         orderby one.LastName, one.FirstName
-                        select one).ToArray<Person>();
+                        select one).ToArray();
             }
         }
 
